@@ -76,6 +76,7 @@ namespace audAssetBuilderProperties
             this.m_dateTimeNode = this.m_document.Root.Descendants("DateTime").FirstOrDefault();							// This is not required, thus Defaulted
             this.m_headerSizeNode = this.m_document.Root.Descendants("HeaderSize").FirstOrDefault();							// Required
             this.m_containerSizeNode = this.m_document.Root.Descendants("ContainerSize").FirstOrDefault();					// Required
+            this.m_metadataSizeNode = this.m_document.Root.Descendants("MetadataSize").FirstOrDefault();
             this.m_awcMd5Node = this.m_document.Root.Descendants("AwcMd5").FirstOrDefault();
             this.m_wavesNode = this.m_document.Root.Descendants("Waves").FirstOrDefault();									// Required
             // Each WaveProperties wraps the element inside the loaded document, so edits through
@@ -185,8 +186,7 @@ namespace audAssetBuilderProperties
         {
             get
             {
-                // m_metadataSizeNode is only assigned by the setter and never from a loaded file,
-                // so after load this getter returns the default until the setter has run.
+                // A bank without a MetadataSize node reads as the default.
                 if (this.m_metadataSizeNode == null)
                 {
                     // standard default metadata size

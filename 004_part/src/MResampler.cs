@@ -4,6 +4,7 @@ using System;
 using System.Linq;
 using System.Text;
 using audAssetBuilderCommon;
+using audAssetBuilderProperties;
 
 // Assembly to resample wave files
 public partial class MResampler : WaveBuildBase, IDisposable
