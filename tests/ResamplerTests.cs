@@ -9,7 +9,7 @@ namespace Tests
 
     public class ResamplerTests
     {
-        private static string WriteWave(int rate, int samples, params uint[] loopPoints)
+        internal static string WriteWave(int rate, int samples, params uint[] loopPoints)
         {
             string path = Path.GetTempFileName();
             using (BinaryWriter w = new BinaryWriter(File.Create(path)))

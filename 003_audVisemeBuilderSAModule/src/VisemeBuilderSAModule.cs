@@ -302,13 +302,12 @@ namespace audVisemeBuilderSAModule
 
                 // ------------ FaceFx ------------ 
 
-                start = new ProcessStartInfo("\"" + fxStudioPath + "\"");
+                start = new ProcessStartInfo(fxStudioPath);
                 start.RedirectStandardOutput = true;
                 start.UseShellExecute = false;
                 start.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
                 start.CreateNoWindow = true;
-                // Only an opening quote is written before the script path.
-                start.Arguments = "-exec \"" + scriptFile;
+                start.Arguments = "-exec \"" + scriptFile + "\"";
 
 
                 Console.WriteLine("Running \"" + fxStudioPath + "\" " + start.Arguments);
