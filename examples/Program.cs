@@ -2,13 +2,16 @@
 namespace examples
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Xml;
     using System.Xml.Linq;
     using Audio;
     using audAssetPostBuilderCommon;
     using audAssetBuilderProperties;
     using Gesturelib;
+    using rage;
 
     public static class Program
     {
@@ -28,8 +31,10 @@ namespace examples
                 case "resample":
                     Resample(args[1], args[2], args[3], args[4], args[5]);
                     return 0;
+                case "metadata":
+                    return Metadata(args[1], args[2], args[3], args[4], args.Skip(5).ToList());
                 default:
-                    Console.Error.WriteLine("usage: examples bank OUT.xml WAVEPROPERTIES.xml... | gesture FILE.xml | postbuild OPTIONS... | resample WAVE.wav WAVEPROPERTIES.xml SETTINGS.xml PLATFORM OUT.wav");
+                    Console.Error.WriteLine("usage: examples bank OUT.xml WAVEPROPERTIES.xml... | gesture FILE.xml | postbuild OPTIONS... | resample WAVE.wav WAVEPROPERTIES.xml SETTINGS.xml PLATFORM OUT.wav | metadata SCHEMA.xml OBJECTS.xml OUT.bin HEADER.h [-bigendian] [-object NAME] [-templates TEMPLATES.xml]");
                     return 2;
             }
         }
@@ -76,6 +81,75 @@ namespace examples
             {
                 Console.WriteLine("{0}: Position {1}, CropPosition {2}, CropLength {3}", marker.Name, marker.Position, marker.CropPosition, marker.CropLength);
             }
+        }
+
+        private static int Metadata(string schemaPath, string objectsPath, string outPath, string headerPath, List<string> options)
+        {
+            CErrorManager errors = new CErrorManager(false);
+            CObjectCompiler compiler = new CObjectCompiler(options.Contains("-bigendian"), null, null, false);
+            bool ok = compiler.LoadTypeDefinitions(schemaPath, string.Empty, string.Empty);
+            if (ok && options.Contains("-templates"))
+            {
+                XmlDocument templates = new XmlDocument();
+                templates.Load(options[options.IndexOf("-templates") + 1]);
+                ok = compiler.LoadTemplates(templates);
+            }
+
+            if (options.Contains("-object"))
+            {
+                compiler.SetObjectNameFilter(options[options.IndexOf("-object") + 1]);
+            }
+
+            if (ok)
+            {
+                using (MemoryStream binary = new MemoryStream())
+                {
+                    ok = compiler.CompileObjects(objectsPath, new BinaryWriter(binary));
+                    File.WriteAllBytes(outPath, binary.ToArray());
+                }
+
+                using (StreamWriter header = new StreamWriter(headerPath))
+                {
+                    foreach (string include in compiler.GetSchemaManager().GetIncludePaths())
+                    {
+                        header.WriteLine("#include \"" + include + "\"");
+                    }
+
+                    compiler.GetSchemaManager().OutputEnumDefs(header);
+                    compiler.GetSchemaManager().OutputExtCompositeFields(header);
+                    compiler.GetSchemaManager().OutputHelperFunctions(header);
+                }
+            }
+
+            Console.WriteLine("Objects compiled {0}, errors {1}, warnings {2}, exceptions {3}", errors.GetNumObjects(), errors.GetNumErrors(), errors.GetNumWarnings(), errors.GetNumExceptions());
+            if (ok || File.Exists(outPath))
+            {
+                foreach (XmlNode node in LoadObjects(objectsPath))
+                {
+                    string name = node.Attributes["name"].Value;
+                    if (compiler.FindObjectOffset(name) != -1)
+                    {
+                        Console.WriteLine("{0}: offset {1}, size {2}", name, compiler.FindObjectOffset(name), compiler.FindObjectSize(name));
+                    }
+                }
+            }
+
+            return ok ? 0 : 1;
+        }
+
+        private static IEnumerable<XmlNode> LoadObjects(string path)
+        {
+            XmlDocument doc = new XmlDocument();
+            try
+            {
+                doc.Load(path);
+            }
+            catch (XmlException)
+            {
+                return new XmlNode[0];
+            }
+
+            return doc.DocumentElement.ChildNodes.OfType<XmlElement>().Where(e => e.Attributes["name"] != null).Cast<XmlNode>();
         }
 
         private static void Resample(string wavePath, string wavePropertiesPath, string settingsPath, string platform, string outPath)

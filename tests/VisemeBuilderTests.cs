@@ -8,7 +8,7 @@ namespace Tests
 
     public class VisemeBuilderTests
     {
-        private static readonly string Root = FindRoot(AppDomain.CurrentDomain.BaseDirectory);
+        internal static readonly string Root = FindRoot(AppDomain.CurrentDomain.BaseDirectory);
 
         private static string FindRoot(string dir)
         {

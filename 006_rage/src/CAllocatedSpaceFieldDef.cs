@@ -1,8 +1,6 @@
 using System;
 using System.Xml;
 
-using audassetmanager;
-using NXNXMLHELPERLib;
 namespace rage
 {
 	public partial class CAllocatedSpaceFieldDef : CFieldDef

@@ -152,5 +152,147 @@ namespace rage
         {
             m_OverrideShouldBeAtEndOfStruct = should;
         }
+
+        /// <summary>
+        /// Reads a CompositeField or an external Composite: its own attributes, then its child
+        /// fields, the tristate ones kept apart for the flag word. A child that fails gives null.
+        /// </summary>
+        public static CCompositeFieldDef ParseCompositeFieldDef(XmlNode node, CSchemaManager schemaManager)
+        {
+            CCompositeFieldDef result = new CCompositeFieldDef();
+            result.m_type = FT_COMPOSITE;
+            result.m_strName = node.Attributes["name"].Value;
+            result.m_fields = new ArrayList();
+            result.m_flags = new ArrayList();
+            result.m_NativeType = (node.Attributes["nativeType"] != null) && (node.Attributes["nativeType"].Value == "yes");
+            result.m_FixedSize = (node.Attributes["fixedSize"] != null) && (node.Attributes["fixedSize"].Value == "yes");
+            result.m_MaxOccurs = (node.Attributes["maxOccurs"] != null) ? Int32.Parse(node.Attributes["maxOccurs"].Value) : 1;
+            result.m_NumType = (node.Attributes["numType"] != null) ? node.Attributes["numType"].Value : "u8";
+            result.m_FlagWidth = (node.Attributes["flagWidth"] != null) ? Int32.Parse(node.Attributes["flagWidth"].Value) : 8;
+
+            foreach (XmlNode child in node.ChildNodes)
+            {
+                if (child.NodeType != XmlNodeType.Element)
+                    continue;
+
+                CFieldDef field = ParseFieldDef(child, schemaManager);
+                if (field == null)
+                    return null;
+
+                if (field.getType() == FT_TRISTATE)
+                    result.m_flags.Add(field);
+                else
+                    result.m_fields.Add(field);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// A single composite field named name that holds this external composite's fields.
+        /// </summary>
+        public CCompositeFieldDef CloneAs(string name)
+        {
+            CCompositeFieldDef result = new CCompositeFieldDef();
+            result.m_type = FT_COMPOSITE;
+            result.m_strName = name;
+            result.m_fields = m_fields;
+            result.m_flags = m_flags;
+            result.m_FlagWidth = m_FlagWidth;
+            result.m_NumType = m_NumType;
+            return result;
+        }
+
+        public override bool OutputStructure(TextWriter output, int tabLevel)
+        {
+            if (ShouldBeIgnored())
+                return true;
+
+            bool repeats = (m_MaxOccurs != 1);
+            if (tabLevel > 0 && repeats)
+                output.WriteLine(Tabs(tabLevel) + getTypeString(GetFieldType(m_NumType)) + " num" + m_strName + ";");
+
+            output.WriteLine(Tabs(tabLevel) + "struct " + (tabLevel > 0 ? "t" : "") + m_strName);
+            output.WriteLine(Tabs(tabLevel) + "{");
+            if (m_flags.Count > 0)
+                output.WriteLine(Tabs(tabLevel + 1) + "rage::u" + m_FlagWidth + " Flags;");
+            for (int i = 0; i < m_fields.Count; i++)
+            {
+                (m_fields[i] as CFieldDef).OutputStructure(output, tabLevel + 1);
+            }
+
+            if (tabLevel == 0)
+                output.WriteLine("};" + Environment.NewLine);
+            else
+                output.WriteLine(Tabs(tabLevel) + "} " + m_strName + (repeats ? "[" + m_MaxOccurs + "]" : "") + ";");
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the occurrences of this field among the children of node: the count first when
+        /// it repeats, maxOccurs entries when fixed size (missing ones from defaults), and for each
+        /// entry its tristate flag word, then its other fields. More occurrences than maxOccurs is
+        /// an error.
+        /// </summary>
+        public bool Compile(XmlNode node, BinaryWriter output, CObjectDef objectDef, CObjectCompiler cs)
+        {
+            ArrayList occurrences = new ArrayList();
+            if (node != null)
+            {
+                foreach (XmlNode child in node.ChildNodes)
+                {
+                    if (child.Name == m_strName)
+                        occurrences.Add(child);
+                }
+            }
+
+            bool repeats = (m_MaxOccurs != 1);
+            if (occurrences.Count > m_MaxOccurs)
+            {
+                CErrorManager.GetErrorManager().HandleError(occurrences.Count + " occurrences of " + m_strName + ", more than maxOccurs " + m_MaxOccurs);
+                return false;
+            }
+
+            bool bigEndian = cs.IsOutputBigEndian();
+            if (!objectDef.GetIsPacked())
+                AlignOutputToField(output, GetAlignment());
+            if (repeats)
+                WriteValue(output, (ulong)occurrences.Count, GetFieldSize(m_NumType), bigEndian);
+
+            int entries = (repeats && !m_FixedSize) ? occurrences.Count : m_MaxOccurs;
+            for (int entry = 0; entry < entries; entry++)
+            {
+                XmlNode entryNode = (entry < occurrences.Count) ? occurrences[entry] as XmlNode : null;
+
+                if (m_flags.Count > 0)
+                {
+                    ulong flags = 0;
+                    for (int i = 0; i < m_flags.Count; i++)
+                    {
+                        CFieldDef flag = m_flags[i] as CFieldDef;
+                        flags |= (ulong)flag.GetTristateValue(FindChild(entryNode, flag.getName())) << (2 * i);
+                    }
+                    WriteValue(output, flags, (uint)m_FlagWidth / 8, bigEndian);
+                }
+
+                for (int i = 0; i < m_fields.Count; i++)
+                {
+                    CFieldDef field = m_fields[i] as CFieldDef;
+                    if (field.ShouldBeIgnored())
+                        continue;
+
+                    bool compiled = (field is CCompositeFieldDef)
+                        ? (field as CCompositeFieldDef).Compile(entryNode, output, objectDef, cs)
+                        : field.Serialise(FindChild(entryNode, field.getName()), output, objectDef, cs);
+                    if (!compiled)
+                        return false;
+                }
+            }
+            return true;
+        }
+
+        private static XmlNode FindChild(XmlNode node, string name)
+        {
+            return (node == null) ? null : CUtility.FindChildNode(node, name);
+        }
     }
 }

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Xml;
 
-using audassetmanager;
-using NXNXMLHELPERLib;
 
 namespace rage {
 	public abstract partial class CFieldDef {

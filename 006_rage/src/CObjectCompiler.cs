@@ -4,8 +4,6 @@ using System.Xml;
 using System.Collections;
 using System.Text;
 
-using audassetmanager;
-using NXNXMLHELPERLib;
 
 namespace rage
 {

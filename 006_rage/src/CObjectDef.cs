@@ -3,8 +3,6 @@ using System.IO;
 using System.Xml;
 using System.Collections;
 
-using audassetmanager;
-using NXNXMLHELPERLib;
 
 namespace rage
 { 

@@ -1,5 +1,7 @@
+using System;
 using System.Collections;
 using System.IO;
+using System.Xml;
 
 
 namespace rage
@@ -188,6 +190,106 @@ namespace rage
         public bool GetPackingCurrentlyEnabled()
         {
           return m_PackingCurrentlyEnabled;
+        }
+
+        public CCompositeFieldDef FindExtComposite(string name)
+        {
+            return m_ExtComposites[name] as CCompositeFieldDef;
+        }
+
+        /// <summary>
+        /// Reads the type definitions file: its version and default packing, then its includes,
+        /// enums, external composites and type definitions in order. Each error is reported in its
+        /// context; any error gives false.
+        /// </summary>
+        public bool LoadObjectDefinitions(string path, string classPrefix, string classIncludePath)
+        {
+            CErrorManager errMgr = CErrorManager.GetErrorManager();
+            XmlDocument doc = new XmlDocument();
+            try
+            {
+                doc.Load(path);
+            }
+            catch (Exception e)
+            {
+                errMgr.HandleException(e);
+                return false;
+            }
+
+            errMgr.PushContext(ContextType.CONTEXT_TYPE_FILE, path);
+            XmlElement root = doc.DocumentElement;
+            if (root.Attributes["version"] != null)
+                m_SchemaVersion = UInt32.Parse(root.Attributes["version"].Value);
+            if (root.Attributes["packed"] != null)
+                m_DefaultPacked = (root.Attributes["packed"].Value == "yes");
+
+            bool result = true;
+            foreach (XmlNode node in root.ChildNodes)
+            {
+                if (node.NodeType != XmlNodeType.Element)
+                    continue;
+
+                if (node.Name == "Include")
+                {
+                    m_IncludePaths.Add(node.Attributes["path"].Value);
+                    continue;
+                }
+
+                string name = (node.Attributes["name"] != null) ? node.Attributes["name"].Value : "";
+                errMgr.PushContext(ContextType.CONTEXT_TYPE_OBJECT_DEF, name);
+                object definition = null;
+                if (m_ObjectDefinitions.ContainsKey(name) || m_Enums.ContainsKey(name) || m_ExtComposites.ContainsKey(name))
+                    errMgr.HandleError("Repeated name " + name);
+                else if (node.Name == "Enum")
+                    definition = CEnum.ParseEnum(node);
+                else if (node.Name == "Composite" && name.Length == 0)
+                    errMgr.HandleError("Missing name from composite definition");
+                else if (node.Name == "Composite")
+                    definition = CCompositeFieldDef.ParseCompositeFieldDef(node, this);
+                else if (node.Name == "TypeDefinition")
+                    definition = CObjectDef.ParseObjectDef(node, this, m_DefaultPacked);
+                else
+                    errMgr.HandleError("Unknown element " + node.Name);
+                errMgr.PopContext();
+
+                if (definition is CEnum)
+                {
+                    m_Enums.Add(name, definition);
+                    m_EnumLookup.Add(name);
+                }
+                else if (definition is CCompositeFieldDef)
+                {
+                    m_ExtComposites.Add(name, definition);
+                    m_ExtCompositeLookup.Add(name);
+                }
+                else if (definition is CObjectDef)
+                {
+                    CObjectDef objectDef = definition as CObjectDef;
+                    objectDef.setClassID(m_NextClassId++);
+                    objectDef.setClassPrefix(classPrefix);
+                    objectDef.setClassIncludePath(classIncludePath);
+                    m_ObjectDefinitions.Add(name, objectDef);
+                    m_ObjectDefLookup.Add(name);
+                }
+                else
+                {
+                    result = false;
+                }
+            }
+
+            errMgr.PopContext();
+            return result;
+        }
+
+        public void Dispose()
+        {
+            m_ObjectDefinitions.Clear();
+            m_Enums.Clear();
+            m_ExtComposites.Clear();
+            m_ObjectDefLookup.Clear();
+            m_EnumLookup.Clear();
+            m_ExtCompositeLookup.Clear();
+            m_IncludePaths.Clear();
         }
     }
 }

@@ -85,6 +85,66 @@ namespace rage
         }
         
 
+        /// <summary>
+        /// The new manager becomes the shared instance that GetErrorManager returns.
+        /// </summary>
+        public CErrorManager(bool outputXml)
+        {
+            m_IsOutputXml = outputXml;
+            m_ContextStack = new ArrayList();
+            sm_Instance = this;
+        }
+
+        public void HandleError(string message)
+        {
+            ++m_NumErrors;
+            string context = GetContext();
+            raise_OnErrorMessage(message, context);
+            Output("Error", message, context);
+        }
+
+        public void HandleWarning(string message)
+        {
+            ++m_NumWarnings;
+            string context = GetContext();
+            raise_OnWarningMessage(message, context);
+            Output("Warning", message, context);
+        }
+
+        public void HandleException(Exception exception)
+        {
+            ++m_NumExceptions;
+            string context = GetContext();
+            raise_OnExceptionMessage(exception.Message, context);
+            Output("Exception", exception.Message, context);
+        }
+
+        /// <summary>
+        /// Names the stacked contexts, outermost first, for example "object Car1, field Speed".
+        /// </summary>
+        private string GetContext()
+        {
+            string[] names = new string[m_ContextStack.Count];
+            for (int index = 0; index < m_ContextStack.Count; ++index)
+            {
+                ContextDescriptor context = (ContextDescriptor)m_ContextStack[index];
+                names[index] = context.Type.ToString().Substring("CONTEXT_TYPE_".Length).ToLower().Replace('_', ' ') + " " + context.Name;
+            }
+            return String.Join(", ", names);
+        }
+
+        private void Output(string kind, string message, string context)
+        {
+            if (m_IsOutputXml)
+            {
+                Console.WriteLine(new System.Xml.Linq.XElement(kind, new System.Xml.Linq.XAttribute("context", context), message));
+            }
+            else
+            {
+                Console.WriteLine(context.Length > 0 ? "{0}: {1} ({2})" : "{0}: {1}", kind, message, context);
+            }
+        }
+
         // singleton access
         private static CErrorManager sm_Instance = null;
         /// <summary>

@@ -8,6 +8,22 @@ namespace rage
 	/// </summary>
 	public class CTemplate
 	{
+        public CTemplate(string name)
+        {
+            m_Name = name;
+            m_ObjectsXml = new ArrayList();
+            m_ObjectsType = new ArrayList();
+        }
+
+        /// <summary>
+        /// Adds an object to both lists at once, keeping them parallel.
+        /// </summary>
+        public void AddObject(XmlNode objectXml, CObjectDef objectType)
+        {
+            m_ObjectsXml.Add(objectXml);
+            m_ObjectsType.Add(objectType);
+        }
+
 	    //member: m_Name
 		private string m_Name;
         public string GetName()
@@ -65,6 +81,45 @@ namespace rage
         /// Key (string) matches the template_name passed attribute (string)
         /// </summary>
         private Hashtable m_TemplateMap;
+
+        /// <summary>
+        /// Reads &lt;Templates&gt;&lt;Template name="T"&gt;objects&lt;/Template&gt;...&lt;/Templates&gt; into the map, each
+        /// object with its definition from the compiler's schema. An unknown type or a repeated
+        /// template name is reported and gives false.
+        /// </summary>
+        public bool LoadTemplates(XmlDocument xmlDoc, CObjectCompiler compiler)
+        {
+            CErrorManager errMgr = CErrorManager.GetErrorManager();
+            bool result = true;
+            foreach (XmlNode templateNode in xmlDoc.DocumentElement.SelectNodes("Template"))
+            {
+                string name = templateNode.Attributes["name"].Value;
+                errMgr.PushContext(ContextType.CONTEXT_TYPE_OBJECT, name);
+                if (m_TemplateMap.ContainsKey(name))
+                {
+                    errMgr.HandleError("Repeated template name " + name);
+                    result = false;
+                }
+                else
+                {
+                    CTemplate template = new CTemplate(name);
+                    foreach (XmlNode objectNode in templateNode.ChildNodes)
+                    {
+                        if (objectNode.NodeType != XmlNodeType.Element)
+                            continue;
+
+                        CObjectDef objectDef = compiler.GetSchemaManager().GetObjectDefinition(objectNode.Name);
+                        if (objectDef == null)
+                            result = false;
+                        else
+                            template.AddObject(objectNode, objectDef);
+                    }
+                    m_TemplateMap.Add(name, template);
+                }
+                errMgr.PopContext();
+            }
+            return result;
+        }
 
 	}
 }
