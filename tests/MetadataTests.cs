@@ -17,10 +17,10 @@ namespace Tests
         private const string ExampleBigEndian =
             "00000007000000990100000000000000010000000100000005fed40b000000000000000102ffffffff3f800000400000004040000001000000050000000000000000000000000000000200000001010000000000000000000000000000000000020000000d53544f524d00003f0000000000000000000000000000000001000000000003ffffffff00ffffffff0000000201000000000000320200000000002d64000000030000000000000008000000105241494e5f30310057454154484552005448554e4445525f303100000000135261696e005468756e6465720053746f726d00000000040000001d000000470000008c000000940000000400000014000000180000003e00000042";
 
-        private static CObjectCompiler Load(string schema, bool bigEndian = false)
+        private static CObjectCompiler Load(string schema, bool bigEndian = false, bool use3ByteNameTableOffset = false)
         {
             new CErrorManager(false);
-            CObjectCompiler compiler = new CObjectCompiler(bigEndian, null, null, false);
+            CObjectCompiler compiler = new CObjectCompiler(bigEndian, null, null, use3ByteNameTableOffset);
             string path = schema.StartsWith("<") ? Path.GetTempFileName() : schema;
             if (path != schema)
             {
@@ -209,6 +209,15 @@ namespace Tests
             string schema = "<TypeDefinitions version='0'><Enum name='E' initialValue='5'><Value name='A'/><Value name='B'/></Enum><Enum name='F' bitset='yes'><Value name='X'/><Value name='Y'/><Value name='Z'/></Enum>"
                 + "<TypeDefinition name='T'><Field name='e' type='enum' enum='E' default='A'/><Field name='f' type='enum' enum='F' default='X'/></TypeDefinition></TypeDefinitions>";
             Assert.StartsWith("00000000" + "0e000000" + "00" + "00000000" + "06" + "04" + "00" + "02000000" + "05" + "01" + "00000000", Compile(schema, "<O><T name='x'><e>B</e><f>Z</f></T><T name='y'/></O>"));
+        }
+
+        [Fact]
+        public void NameTableOffsetsTakeThreeBytesWhenAsked()
+        {
+            string schema = "<TypeDefinitions version='0'><TypeDefinition name='T'><Field name='v' type='u8'/></TypeDefinition></TypeDefinitions>";
+            bool ok;
+            Assert.StartsWith("00000000" + "0a000000" + "00" + "000000" + "01" + "00" + "030000" + "02", Compile(Load(schema, false, true), "<O><T name='ab'><v>1</v></T><T name='c'><v>2</v></T></O>", out ok));
+            Assert.StartsWith("00000000" + "0000000a" + "00" + "000000" + "01" + "00" + "000003" + "02", Compile(Load(schema, true, true), "<O><T name='ab'><v>1</v></T><T name='c'><v>2</v></T></O>", out ok));
         }
 
         [Fact]
