@@ -1,5 +1,5 @@
 // Stand-in for the outside rage.ToolLib.Hash, which can't be had here: a 32-bit hash of a string,
-// Jenkins' one-at-a-time over the string's lower-cased ASCII bytes.
+// Jenkins' one-at-a-time over the string's ASCII bytes.
 namespace rage.ToolLib
 {
     using System.Text;
@@ -15,7 +15,7 @@ namespace rage.ToolLib
             {
                 m_value = value;
                 uint hash = 0;
-                foreach (byte b in Encoding.ASCII.GetBytes(value.ToLowerInvariant()))
+                foreach (byte b in Encoding.ASCII.GetBytes(value))
                 {
                     hash += b;
                     hash += hash << 10;
