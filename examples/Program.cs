@@ -122,15 +122,12 @@ namespace examples
             }
 
             Console.WriteLine("Objects compiled {0}, errors {1}, warnings {2}, exceptions {3}", errors.GetNumObjects(), errors.GetNumErrors(), errors.GetNumWarnings(), errors.GetNumExceptions());
-            if (ok || File.Exists(outPath))
+            foreach (XmlNode node in LoadObjects(objectsPath))
             {
-                foreach (XmlNode node in LoadObjects(objectsPath))
+                string name = node.Attributes["name"].Value;
+                if (compiler.FindObjectOffset(name) != -1)
                 {
-                    string name = node.Attributes["name"].Value;
-                    if (compiler.FindObjectOffset(name) != -1)
-                    {
-                        Console.WriteLine("{0}: offset {1}, size {2}", name, compiler.FindObjectOffset(name), compiler.FindObjectSize(name));
-                    }
+                    Console.WriteLine("{0}: offset {1}, size {2}", name, compiler.FindObjectOffset(name), compiler.FindObjectSize(name));
                 }
             }
 
