@@ -21,13 +21,7 @@ namespace Tests
         {
             new CErrorManager(false);
             CObjectCompiler compiler = new CObjectCompiler(bigEndian, null, null, use3ByteNameTableOffset);
-            string path = schema.StartsWith("<") ? Path.GetTempFileName() : schema;
-            if (path != schema)
-            {
-                File.WriteAllText(path, schema);
-            }
-
-            compiler.LoadTypeDefinitions(path, "aud", "audio/");
+            compiler.LoadTypeDefinitions(schema.StartsWith("<") ? WriteTemp(schema) : schema, "aud", "audio/");
             return compiler;
         }
 
@@ -153,9 +147,7 @@ namespace Tests
             Assert.Equal(1, errors.GetNumWarnings());
             Assert.Equal(1, errors.GetNumObjects());
 
-            string notXml = Path.GetTempFileName();
-            File.WriteAllText(notXml, "<x");
-            Assert.False(compiler.CompileObjects(notXml, new BinaryWriter(new MemoryStream())));
+            Assert.False(compiler.CompileObjects(WriteTemp("<x"), new BinaryWriter(new MemoryStream())));
             Assert.Equal(1, errors.GetNumExceptions());
         }
 

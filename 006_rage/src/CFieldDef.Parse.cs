@@ -167,7 +167,7 @@ namespace rage {
 		/// <summary>
 		/// Writes an integer of the given size, byte-swapped when the output is big-endian.
 		/// </summary>
-		protected static void WriteValue( BinaryWriter output, UInt64 value, UInt32 size, bool bigEndian )
+		internal static void WriteValue( BinaryWriter output, UInt64 value, UInt32 size, bool bigEndian )
 		{
 			for( int index = 0; index < size; ++index )
 			{

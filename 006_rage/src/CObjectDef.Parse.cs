@@ -74,11 +74,7 @@ namespace rage
 			string name = getInstanceName( node );
 
 			output.Write( m_classID );
-			UInt32 nameOffset = cs.GetNextNameTableOffset();
-			for( int index = 0, count = cs.Use3ByteNameTableOffset() ? 3 : 4; index < count; ++index )
-			{
-				output.Write( (byte)( nameOffset >> ( 8 * ( bigEndian ? count - 1 - index : index ) ) ) );
-			}
+			CFieldDef.WriteValue( output, cs.GetNextNameTableOffset(), cs.Use3ByteNameTableOffset() ? 3u : 4u, bigEndian );
 
 			ArrayList overrideFlags = new ArrayList();
 			ArrayList flags = new ArrayList();
