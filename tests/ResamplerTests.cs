@@ -91,6 +91,34 @@ namespace Tests
             }
 
             Assert.InRange(peak, 7500, 8500);
+
+            // The input's sin(i * 0.05) crosses zero 44100 * 0.05 / pi times a second; so must the output.
+            int crossings = 0;
+            for (int i = 2; i < built.Data.RawData.Length; i += 2)
+            {
+                crossings += (BitConverter.ToInt16(built.Data.RawData, i - 2) < 0) != (BitConverter.ToInt16(built.Data.RawData, i) < 0) ? 1 : 0;
+            }
+
+            Assert.InRange(crossings, 700, 704);
+        }
+
+        [Theory]
+        [InlineData("PC")]
+        [InlineData("XBOX360")]
+        public void LoopToTheLastSampleStaysInTheData(string platform)
+        {
+            WaveFile wave = new WaveFile(WriteWave(44100, 44102, 100, 44101));
+            Run(wave, Props("<SampleRate>32000</SampleRate>"), platform);
+
+            WaveLoop loop = wave.Sample.Loops[0];
+            uint frames = wave.Data.NumSamples;
+            Assert.Equal(frames - 1, loop.End);
+            Assert.Equal(platform == "PC" ? 31928u : 31872u, loop.End - loop.Start + 1);
+
+            // The tone is about -3100 there: the last frame is resampled audio, not zero padding
+            int last = BitConverter.ToInt16(wave.Data.RawData, wave.Data.RawData.Length - 2);
+            Assert.InRange(last - BitConverter.ToInt16(wave.Data.RawData, wave.Data.RawData.Length - 4), -1000, 1000);
+            Assert.InRange(last, -4000, -2000);
         }
 
         [Fact]

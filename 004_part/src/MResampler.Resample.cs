@@ -16,6 +16,7 @@ public partial class MResampler
         }
 
         double ratio = (double)builtRate / wave.Format.SampleRate;
+        uint last = wave.Data.NumSamples - 1;
         ResampleBy(wave, ratio);
         wave.Format.SampleRate = (uint)builtRate;
 
@@ -24,7 +25,8 @@ public partial class MResampler
             foreach (WaveLoop loop in wave.Sample.Loops)
             {
                 loop.Start = (uint)Math.Round(loop.Start * ratio);
-                loop.End = (uint)Math.Round(loop.End * ratio);
+                // The end is scaled as a point within the data; a loop to the last sample keeps ending on it
+                loop.End = loop.End >= last ? wave.Data.NumSamples - 1 : Math.Min(wave.Data.NumSamples - 1, (uint)Math.Round(loop.End * ratio));
             }
         }
 
@@ -43,10 +45,12 @@ public partial class MResampler
         if (alignedLength != length)
         {
             double ratio = (double)alignedLength / length;
+            bool toEnd = loop.End >= wave.Data.NumSamples - 1;
             ResampleBy(wave, ratio);
             properties.BuiltAsset.SampleRate = (int)Math.Round(properties.BuiltAsset.SampleRate * ratio);
             wave.Format.SampleRate = (uint)properties.BuiltAsset.SampleRate;
-            loop.Start = (uint)Math.Round(loop.Start * ratio);
+            uint latestStart = wave.Data.NumSamples - alignedLength;
+            loop.Start = toEnd ? latestStart : Math.Min(latestStart, (uint)Math.Round(loop.Start * ratio));
             loop.End = loop.Start + alignedLength - 1;
         }
 

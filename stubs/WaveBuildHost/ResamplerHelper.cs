@@ -63,9 +63,19 @@ namespace rage
         {
             float[] output = new float[outputFrames * channels];
             src_reset(state);
-            long inputFrames = input.Length / channels;
+
+            // libsamplerate gives about floor(frames * ratio) frames, so the last frame is held
+            // long enough for the rounded count to be resampled audio rather than zeros.
+            float[] held = new float[input.Length + ((int)Math.Ceiling(1 / ratio) * channels)];
+            Array.Copy(input, held, input.Length);
+            for (int i = input.Length; i < held.Length; i++)
+            {
+                held[i] = held[i - channels];
+            }
+
+            long inputFrames = held.Length / channels;
             long done = 0, used = 0;
-            fixed (float* inPtr = input, outPtr = output)
+            fixed (float* inPtr = held, outPtr = output)
             {
                 while (done < outputFrames)
                 {
