@@ -141,7 +141,7 @@ namespace examples
             {
                 doc.Load(path);
             }
-            catch (XmlException)
+            catch (Exception e) when (e is XmlException || e is IOException)
             {
                 return new XmlNode[0];
             }

@@ -130,9 +130,10 @@ namespace Tests
             CErrorManager errors = CErrorManager.GetErrorManager();
             errors.OnErrorMessage += (message, context) => messages.Add("error " + message + " | " + context);
             errors.OnWarningMessage += (message, context) => messages.Add("warning " + message + " | " + context);
+            errors.OnExceptionMessage += (message, context) => messages.Add("exception | " + context);
             bool ok;
             Compile(compiler, "<Objects><Nope name='X'/><SimpleSound name='A'><Volume>loud</Volume></SimpleSound>"
-                + "<Playlist name='P'><Entry/><Entry/><Entry/><Entry/><Entry/></Playlist><SimpleSound name='B'><Warning>check</Warning><Error>bad</Error></SimpleSound></Objects>", out ok);
+                + "<Playlist name='P'><Entry/><Entry/><Entry/><Entry/><Entry/></Playlist><SimpleSound name='B'><Warning>check</Warning><Error>bad</Error></SimpleSound><SimpleSound name='B'/></Objects>", out ok);
 
             Assert.False(ok);
             Assert.Equal(new[]
@@ -142,13 +143,14 @@ namespace Tests
                 "error 5 occurrences of Entry, more than maxOccurs 4 | object P",
                 "warning check | object B",
                 "error bad | object B",
+                "exception | object B",
             }, messages);
             Assert.Equal(4, errors.GetNumErrors());
             Assert.Equal(1, errors.GetNumWarnings());
             Assert.Equal(1, errors.GetNumObjects());
 
             Assert.False(compiler.CompileObjects(WriteTemp("<x"), new BinaryWriter(new MemoryStream())));
-            Assert.Equal(1, errors.GetNumExceptions());
+            Assert.Equal(2, errors.GetNumExceptions());
         }
 
         [Theory]
@@ -201,6 +203,9 @@ namespace Tests
             string schema = "<TypeDefinitions version='0'><Enum name='E' initialValue='5'><Value name='A'/><Value name='B'/></Enum><Enum name='F' bitset='yes'><Value name='X'/><Value name='Y'/><Value name='Z'/></Enum>"
                 + "<TypeDefinition name='T'><Field name='e' type='enum' enum='E' default='A'/><Field name='f' type='enum' enum='F' default='X'/></TypeDefinition></TypeDefinitions>";
             Assert.StartsWith("00000000" + "0e000000" + "00" + "00000000" + "06" + "04" + "00" + "02000000" + "05" + "01" + "00000000", Compile(schema, "<O><T name='x'><e>B</e><f>Z</f></T><T name='y'/></O>"));
+
+            // Without a default, a left-out enum writes 0 as a left-out number does
+            Assert.StartsWith("00000000" + "07000000" + "00" + "00000000" + "00" + "01", Compile(schema.Replace(" default='A'", string.Empty), "<O><T name='y'/></O>"));
         }
 
         [Fact]

@@ -42,9 +42,19 @@ namespace rage
 						errMgr.HandleError( "Missing name from object of type " + node.Name );
 						result = false;
 					}
-					else if( false == CompileObject( node, output ) )
+					else
 					{
-						result = false;
+						// A repeated object name throws from the name lookup when it is recorded
+						try
+						{
+							if( false == CompileObject( node, output ) )
+								result = false;
+						}
+						catch( ArgumentException exception )
+						{
+							errMgr.HandleException( exception );
+							result = false;
+						}
 					}
 				}
 				errMgr.PopContext();

@@ -106,8 +106,9 @@ namespace rage
                     return true;
             }
 
-            ulong bits;
-            if (!TryParse(value ?? "0", compiler, out bits))
+            // An absent value without a default writes 0, whatever the type (an enum has no name for it)
+            ulong bits = 0;
+            if (value != null && !TryParse(value, compiler, out bits))
             {
                 CErrorManager.GetErrorManager().HandleError("Could not parse \"" + value + "\" as " + (m_type == FT_ENUM ? m_EnumName : getTypeString(m_type)));
                 return false;
