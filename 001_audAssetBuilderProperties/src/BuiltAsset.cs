@@ -173,18 +173,17 @@ namespace audAssetBuilderProperties
 
             set
             {
+                // The accepted range is 1 to 104857600 bytes (1024 * 1024 * 100 = 100 MB). The
+                // check comes first, so a rejected value leaves the XML as it was.
+                if (value <= 0 || value > 1024 * 1024 * 100)
+                {
+                    throw new System.ArgumentException("Built Asset - Size out-with expected range: " + value);
+                }
+
                 if (this.m_size == null)
                 {
                     this.m_size = new XElement("Size");
                     this.m_builtNode.Add(this.m_size);
-                }
-
-                // The accepted range is 1 to 104857600 bytes (1024 * 1024 * 100 = 100 MB). The
-                // element is created before this check, so a rejected value still leaves an empty
-                // Size element in the XML.
-                if (value <= 0 || value > 1024 * 1024 * 100)
-                {
-                    throw new System.ArgumentException("Built Asset - Size out-with expected range: " + value);
                 }
 
                 this.m_size.Value = value.ToString();
@@ -203,17 +202,17 @@ namespace audAssetBuilderProperties
 
             set
             {
+                // Accepted range is 1000 to 96000 inclusive. As with Size, a rejected value adds no
+                // element.
+                if (value < 1000 || value > 96000)
+                {
+                    throw new System.ArgumentException("Sample rate out-with expected range: expected 1000 - 96000, got " + value);
+                }
+
                 if (this.m_sampleRate == null)
                 {
                     this.m_sampleRate = new XElement("SampleRate");
                     this.m_builtNode.Add(this.m_sampleRate);
-                }
-
-                // Accepted range is 1000 to 96000 inclusive. As with Size, a rejected value still
-                // leaves an empty SampleRate element added.
-                if (value < 1000 || value > 96000)
-                {
-                    throw new System.ArgumentException("Sample rate out-with expected range: expected 1000 - 96000, got " + value);
                 }
 
                 this.m_sampleRate.Value = value.ToString();
@@ -271,9 +270,8 @@ namespace audAssetBuilderProperties
         {
             get
             {
-                // Value of an existing XElement is never null, so only a missing element hits this
-                // default of 60; an empty element fails in int.Parse.
-                if (this.m_compression == null || this.m_compression.Value == null)
+                // A missing or empty element reads as the default of 60.
+                if (this.m_compression == null || string.IsNullOrEmpty(this.m_compression.Value))
                 {
                     Console.WriteLine("Warning: Asset {0} has no valud compression tag, defaulting to 60", Name);
                     return 60;

@@ -146,17 +146,17 @@ namespace audAssetBuilderProperties
 
             set
             {
+                // As in BuiltAsset, the range is 1000 to 96000 inclusive, and it is checked before
+                // the element is added.
+                if (value < 1000 || value > 96000)
+                {
+                    throw new System.ArgumentException("Sample rate out-with expected range: expected 1000 - 96000, got " + value);
+                }
+
                 if (this.m_sampleRate == null)
                 {
                     this.m_sampleRate = new XElement("SampleRate");
                     this.m_builtNode.Add(this.m_sampleRate);
-                }
-
-                // As in BuiltAsset, the range is 1000 to 96000 inclusive, and the element is added
-                // before the check.
-                if (value < 1000 || value > 96000)
-                {
-                    throw new System.ArgumentException("Sample rate out-with expected range: expected 1000 - 96000, got " + value);
                 }
 
                 this.m_sampleRate.Value = value.ToString();
@@ -175,16 +175,16 @@ namespace audAssetBuilderProperties
 
             set
             {
-                if (this.m_size == null)
-                {
-                    this.m_size = new XElement("Size");
-                    this.m_builtNode.Add(this.m_size);
-                }
-
                 // Restricting source asset size to 600MBs seems a safe maximum.. we already restrict uncompressed dumps at 100MB
                 if (value <= 0 || value > 1024 * 1024 * 600)
                 {
                     throw new System.ArgumentException("Source Asset - Size out-with expected range: " + value);
+                }
+
+                if (this.m_size == null)
+                {
+                    this.m_size = new XElement("Size");
+                    this.m_builtNode.Add(this.m_size);
                 }
 
                 this.m_size.Value = value.ToString();
