@@ -14,12 +14,14 @@ namespace Tests
             bwGestureFile file = new bwGestureFile(path);
             file.Markers.Add(new bwGestureMarker("nod", 100, "left", 200u));
             file.Markers.Add(new bwGestureMarker("wave", 1000, "right", 400u, new bwGestureClip(0.25f, 0.75f, 1.0f, 0.8f, 0.1f, 0.2f)));
+            file.Markers.Add(new bwGestureMarker("blink", 5, 50u));
             bwGestureSerializer serializer = new bwGestureSerializer();
             serializer.SerializeObject(file);
 
             bwGestureFile loaded = serializer.DeSerializeObject(path);
 
-            Assert.Equal(2, loaded.Markers.Count);
+            Assert.Equal(3, loaded.Markers.Count);
+            Assert.Equal(string.Empty, loaded.Markers[2].Dir);
             Assert.Equal(100, loaded.Markers[0].Position);
             Assert.Equal(200u, loaded.Markers[0].CropLength);
             Assert.Equal(1.0f, loaded.Markers[0].Clip.EndFrame);

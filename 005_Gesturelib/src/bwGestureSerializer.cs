@@ -137,7 +137,8 @@ namespace Gesturelib
 
                 XElement xDirElement = new XElement("Dir")
                 {
-                    Value = markerObj.Dir
+                    // A marker made without a direction has a null Dir, written as an empty element.
+                    Value = markerObj.Dir ?? string.Empty
                 };
                 markerElement.Add(xDirElement);
 
