@@ -225,6 +225,7 @@ namespace Tests
             Assert.Equal("00000000" + "1a000000" + "0000000000" + "00000000" + "ffffffff" + "0002000000" + "00000000" + "00000000"
                 + "01000000" + "00000000" + "686900" + "04000000" + "610062" + "00" + "02000000" + "09000000" + "16000000" + "02000000" + "05000000" + "12000000", data);
             Assert.Equal(1, CErrorManager.GetErrorManager().GetNumWarnings());
+            Assert.EndsWith("01000000" + "00000000" + "00" + "02000000" + "6100" + "01000000" + "09000000" + "01000000" + "05000000", Compile(schema.Replace("type='string'", "type='string' default=''"), "<O><T name='a'/></O>"));
         }
     }
 }

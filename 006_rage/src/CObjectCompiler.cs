@@ -16,6 +16,9 @@ namespace rage
 		public CObjectCompiler( bool bBigEndian, string classFactoryName, string classFactoryReturnType, bool usesBucketAllocator, bool use3ByteNameTableOffset )
 		{
 			m_SchemaManager = new CSchemaManager( classFactoryName, classFactoryReturnType, usesBucketAllocator );
+			m_ClassFactoryName = classFactoryName;
+			m_ClassFactoryReturnType = classFactoryReturnType;
+			m_UsesBucketAllocator = usesBucketAllocator;
 
 			m_bBigEndian = bBigEndian;
 			m_IsOutputAligned		= true;
@@ -31,6 +34,9 @@ namespace rage
 		public CObjectCompiler( bool bBigEndian, string classFactoryName, string classFactoryReturnType, bool use3ByteNameTableOffset )
 		{
 			m_SchemaManager = new CSchemaManager( classFactoryName, classFactoryReturnType, false );
+			m_ClassFactoryName = classFactoryName;
+			m_ClassFactoryReturnType = classFactoryReturnType;
+			m_UsesBucketAllocator = false;
 
 			m_bBigEndian = bBigEndian;
 			m_IsOutputAligned		= true;
@@ -51,15 +57,15 @@ namespace rage
 		}
 
 		/// <summary>
-		/// The new schema manager gets null factory name and return type and no bucket allocator,
-		/// so the values passed to the constructor are not kept across a reload.
+		/// The new schema manager gets the factory name, return type and bucket allocator flag that
+		/// were passed to the constructor.
 		/// </summary>
 		public bool ReLoadTypeDefinitions()
 		{
 			if( null != m_SchemaManager )
 				m_SchemaManager.Dispose();
 
-			m_SchemaManager = new CSchemaManager( null, null, false );
+			m_SchemaManager = new CSchemaManager( m_ClassFactoryName, m_ClassFactoryReturnType, m_UsesBucketAllocator );
 			// Reuses the path, prefix and include path stored by the last successful
 			// LoadTypeDefinitions; those are only stored when loading succeeded.
 			return LoadTypeDefinitions( m_TypeDefinitions, m_ClassPrefix, m_ClassIncludePath );
@@ -232,9 +238,8 @@ namespace rage
 			{
 				bytes = Encoding.ASCII.GetBytes( (string)m_StringTable[index] );
 				output.Write( bytes );
-				// Reuses the buffer to write one zero terminator byte after the string.
-				bytes[0] = 0;
-				output.Write( bytes, 0, 1 );
+				// One zero terminator byte after the string, an empty one included.
+				output.Write( (byte)0 );
 			}
 		}
 
@@ -375,6 +380,10 @@ namespace rage
 		private string		m_TypeDefinitions;
 		private string		m_ClassPrefix;
 		private string		m_ClassIncludePath;
+
+		private string		m_ClassFactoryName;
+		private string		m_ClassFactoryReturnType;
+		private bool		m_UsesBucketAllocator;
 
 		private string		m_ObjectNameToCompile;
 
