@@ -17,7 +17,7 @@ namespace Tests
 
         private static int Build(out string output, params string[] args)
         {
-            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "audVisemeBuilderSAModule.exe") + "\" " + string.Join(" ", args));
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "audVisemeBuilderSAModule.exe") + "\" \"" + string.Join("\" \"", args) + "\"");
             start.WorkingDirectory = Root;
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
@@ -36,7 +36,7 @@ namespace Tests
             Directory.CreateDirectory(dir);
             string wave = Path.Combine(dir, "line.wav");
             File.Move(ResamplerTests.WriteWave(22050, 11025), wave);
-            outDir = Path.Combine(dir, "out") + "/";
+            outDir = Path.Combine(dir, "out dir") + "/";
             return wave;
         }
 
@@ -67,7 +67,7 @@ namespace Tests
         {
             string outDir;
             string wave = Input(out outDir);
-            string custom = Path.Combine(Path.GetDirectoryName(wave), "custom") + "/";
+            string custom = Path.Combine(Path.GetDirectoryName(wave), "custom dir") + "/";
             Directory.CreateDirectory(custom);
             File.WriteAllText(custom + "line.anim", "curve mouth_open: 0.123 0.5 0.77\n");
             File.WriteAllText(custom + "line.clip", "<Clip><Property name='Compressionfile_DO_NOT_RESOURCE'><Attribute name='Compressionfile_DO_NOT_RESOURCE' type='string'>Default_Compress.txt</Attribute></Property></Clip>");

@@ -342,8 +342,9 @@ namespace audVisemeBuilderSAModule
                 start.CreateNoWindow            = true;
                 start.WindowStyle               = System.Diagnostics.ProcessWindowStyle.Hidden;
                 // Rex reads the animset FaceFX exported and writes the .anim and .clip into the
-                // platform subfolder.
-                start.Arguments                 = string.Format("-outputdir={0}\\ -input={1}", Path.Combine(tempFolder, Platform), rexAnimSetPath);
+                // platform subfolder. Paths are quoted so that a space stays inside its argument;
+                // the folder's closing backslash is doubled so that it does not escape the quote.
+                start.Arguments                 = string.Format("-outputdir=\"{0}\\\\\" -input=\"{1}\"", Path.Combine(tempFolder, Platform), rexAnimSetPath);
 
                 Console.WriteLine("Running " + RexExePath + " " + start.Arguments);
 
@@ -378,7 +379,7 @@ namespace audVisemeBuilderSAModule
 
             // For generated animations the compressor rewrites the Rex .anim in place.
             if(!this.useCustomAnim)
-                start.Arguments                 = "-anim=" + rexAnimPath + " -out=" + rexAnimPath;
+                start.Arguments                 = "-anim=\"" + rexAnimPath + "\" -out=\"" + rexAnimPath + "\"";
             else
             {
                 // The custom clip is copied over the Rex clip path so the Ragebuilder script finds
@@ -443,9 +444,9 @@ namespace audVisemeBuilderSAModule
                 // Without a readable, non-empty template the custom anim is compressed with
                 // default rules.
                 if(string.IsNullOrEmpty(template))
-                    start.Arguments = "-anim=" + customAnimPath + " -out=" + rexAnimPath;
+                    start.Arguments = "-anim=\"" + customAnimPath + "\" -out=\"" + rexAnimPath + "\"";
                 else
-                    start.Arguments = "-anim=" + customAnimPath + " -out=" + rexAnimPath + " -compressionrules " + template; 
+                    start.Arguments = "-anim=\"" + customAnimPath + "\" -out=\"" + rexAnimPath + "\" -compressionrules " + template; 
             }
 
 
@@ -483,7 +484,7 @@ namespace audVisemeBuilderSAModule
             start.WindowStyle               = System.Diagnostics.ProcessWindowStyle.Hidden;
             // Build, shader and shader database directories come from app settings; a missing key
             // adds an empty value after its flag.
-            start.Arguments                 = luaScriptFile + " -uncompressedresources -nopopups -rebuild true -build " + ConfigurationManager.AppSettings["RageBuilderBuildDirParam"] +
+            start.Arguments                 = "\"" + luaScriptFile + "\" -uncompressedresources -nopopups -rebuild true -build " + ConfigurationManager.AppSettings["RageBuilderBuildDirParam"] +
                                                               " -shader " + ConfigurationManager.AppSettings["RageBuilderShaderDirParam"] +
                                                               " -shaderdb " + ConfigurationManager.AppSettings["RageBuilderShaderDBDirParam"];
 
