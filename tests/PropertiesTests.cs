@@ -52,6 +52,8 @@ namespace Tests
             bank.AddOrUpdateChunk("data", 10);
             bank.Chunks[0].AddMarker("start", "0");
             bank.Chunks[0].AddMarker("end", "1500");
+            bank.AddOrUpdateChunk("DATA", 20);
+            Assert.Equal(20, bank.Chunks[0].Size);
             bank.Save(path);
 
             ChunkProperties chunk = new BankProperties(path).Chunks.Single();
@@ -68,6 +70,7 @@ namespace Tests
             asset.AddOrUpdateChunk("DATA", 20);
 
             Assert.Equal("DATA", asset.Chunks.Single().Name);
+            Assert.Equal(20, asset.Chunks.Single().Size);
             Assert.Equal(20, new BuiltAsset(node).Chunks.Single().Size);
         }
 

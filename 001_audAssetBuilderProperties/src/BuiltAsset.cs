@@ -622,8 +622,9 @@ namespace audAssetBuilderProperties
             }
             else
             {
-                // Found the chunk, just update the size.
-                chunkElement.SetAttributeValue("size", size);
+                // Found the chunk, just update the size, through its ChunkProperties so the
+                // size kept in the list changes with the XML.
+                this.Chunks.First(c => c.Name == key).Size = size;
             }
 
             return true;
