@@ -11,7 +11,7 @@ namespace audAssetBuilderProperties
     public class SourceAsset
     {
         #region Private fields
-        private readonly XElement m_builtNode;
+        private readonly XElement m_sourceNode;
 
         private XElement m_granular;
 
@@ -30,8 +30,7 @@ namespace audAssetBuilderProperties
 
         public SourceAsset(XElement node)
         {
-            // The field is named m_builtNode but holds the source-asset element passed in.
-            this.m_builtNode = node;
+            this.m_sourceNode = node;
             this.m_name = node.Descendants("Name").FirstOrDefault();													// Required
             this.m_path = node.Descendants("Path").FirstOrDefault();													// Required
             this.m_size = node.Descendants("Size").FirstOrDefault();														// Required
@@ -61,7 +60,7 @@ namespace audAssetBuilderProperties
                 if (this.m_granular == null)
                 {
                     this.m_granular = new XElement("Granular");
-                    this.m_builtNode.Add(this.m_granular);
+                    this.m_sourceNode.Add(this.m_granular);
                 }
 
                 this.m_granular.Value = value.ToString();
@@ -83,7 +82,7 @@ namespace audAssetBuilderProperties
                 if (this.m_name == null)
                 {
                     this.m_name = new XElement("Name");
-                    this.m_builtNode.Add(this.m_name);
+                    this.m_sourceNode.Add(this.m_name);
                 }
 
                 this.m_name.Value = value;
@@ -105,7 +104,7 @@ namespace audAssetBuilderProperties
                 if (this.m_numOfSamples == null)
                 {
                     this.m_numOfSamples = new XElement("NumberOfSamples");
-                    this.m_builtNode.Add(this.m_numOfSamples);
+                    this.m_sourceNode.Add(this.m_numOfSamples);
                 }
 
                 this.m_numOfSamples.Value = value.ToString();
@@ -127,7 +126,7 @@ namespace audAssetBuilderProperties
                 if (this.m_path == null)
                 {
                     this.m_path = new XElement("Path");
-                    this.m_builtNode.Add(this.m_path);
+                    this.m_sourceNode.Add(this.m_path);
                 }
 
                 this.m_path.Value = value;
@@ -156,7 +155,7 @@ namespace audAssetBuilderProperties
                 if (this.m_sampleRate == null)
                 {
                     this.m_sampleRate = new XElement("SampleRate");
-                    this.m_builtNode.Add(this.m_sampleRate);
+                    this.m_sourceNode.Add(this.m_sampleRate);
                 }
 
                 this.m_sampleRate.Value = value.ToString();
@@ -184,7 +183,7 @@ namespace audAssetBuilderProperties
                 if (this.m_size == null)
                 {
                     this.m_size = new XElement("Size");
-                    this.m_builtNode.Add(this.m_size);
+                    this.m_sourceNode.Add(this.m_size);
                 }
 
                 this.m_size.Value = value.ToString();
