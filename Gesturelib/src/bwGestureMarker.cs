@@ -42,9 +42,9 @@ namespace Gesturelib
         /// wraps around.
         /// </summary>
         public uint CropLength { get {
-                uint cropStart = (uint)((float)Length * (Clip.StartFrame));
-                uint cropEnd = (uint)((float)Length * (Clip.EndFrame));
-                return (uint)cropEnd - cropStart;
+                uint cropStart = (uint)(Length * Clip.StartFrame);
+                uint cropEnd = (uint)(Length * Clip.EndFrame);
+                return cropEnd - cropStart;
             }
         }
 
@@ -53,7 +53,7 @@ namespace Gesturelib
         /// when StartFrame is not zero.
         /// </summary>
         public int CropPosition { get {
-                return Position + (int)((Clip.StartFrame) * (float)Length);
+                return Position + (int)(Clip.StartFrame * Length);
             }
         }
 

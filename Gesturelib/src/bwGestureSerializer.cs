@@ -78,15 +78,15 @@ namespace Gesturelib
                     throw new Exception("Failed to parse Gesture Clip data");
                 }
 
-                bwGestureClip gesturelip = new bwGestureClip(startFrame, endFrame, rate, maxWeight, blendInTime, blendOutTime);
-                bwGestureMarker markerObj = new bwGestureMarker(xMarkerName.Value, markerPosition, xMarkerDir.Value, markerLength, gesturelip);
+                bwGestureClip gestureClip = new bwGestureClip(startFrame, endFrame, rate, maxWeight, blendInTime, blendOutTime);
+                bwGestureMarker markerObj = new bwGestureMarker(xMarkerName.Value, markerPosition, xMarkerDir.Value, markerLength, gestureClip);
 
                 // bake in gesture cropping
-                if (gesturelip.StartFrame != 0.0f)
+                if (gestureClip.StartFrame != 0.0f)
                 {
                     // The cast truncates toward zero, and CropPosition truncates the same way on
                     // save. This keeps the save writing back the value that was read.
-                    int adjustment = (int)((float)markerLength * gesturelip.StartFrame);
+                    int adjustment = (int)(markerLength * gestureClip.StartFrame);
                     markerObj.Position -= adjustment;
                 }
 
