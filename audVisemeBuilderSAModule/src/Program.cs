@@ -10,10 +10,10 @@ namespace audVisemeBuilderSAModule
         static void Main(string[] args)
         {
             try {
-                VisemeBuilderSAModule a = new VisemeBuilderSAModule(args);
+                VisemeBuilderSAModule module = new VisemeBuilderSAModule(args);
                 // Exit code 0 means every external tool step succeeded; 1 means a step failed or
                 // Run caught an exception.
-                System.Environment.ExitCode = a.Run();
+                System.Environment.ExitCode = module.Run();
             }
             catch (Exception e) {
                 Console.Error.WriteLine(e.ToString());

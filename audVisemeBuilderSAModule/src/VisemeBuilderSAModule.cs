@@ -161,7 +161,7 @@ namespace audVisemeBuilderSAModule
 
             try
             {
-                // initFailed is never set in the shown code, so this branch does not run.
+                // initFailed is never set, so this branch does not run.
                 if (initFailed)
                 {
                     Console.Out.WriteLine("Failed initializing" + input);
@@ -387,7 +387,7 @@ namespace audVisemeBuilderSAModule
                 MClip.Init();
                 MClip clip = new MClip(MClip.ClipType.eClipTypeAnimation); 
 
-                string p = "";
+                string templatePath = "";
 
                 // Copy clip in place
                 if (File.Exists(rexClipPath))
@@ -399,9 +399,9 @@ namespace audVisemeBuilderSAModule
                 if( File.Exists(rexClipPath))
                 {
                     // Loading the clip finds the compression template named in its
-                    // Compressionfile_DO_NOT_RESOURCE string attribute; p stays empty if the
+                    // Compressionfile_DO_NOT_RESOURCE string attribute; templatePath stays empty if the
                     // attribute is absent.
-                    if(Convert.ToBoolean(clip.Load(rexClipPath)) == true)
+                    if(clip.Load(rexClipPath) == true)
                     {
                         foreach(MProperty pr in clip.GetProperties())
                         {
@@ -415,9 +415,9 @@ namespace audVisemeBuilderSAModule
 
                                         if(strA != null)
                                         {
-                                            p = Path.Combine(ConfigurationManager.AppSettings["CompressionTemplatesBaseDir"], strA.GetString());
+                                            templatePath = Path.Combine(ConfigurationManager.AppSettings["CompressionTemplatesBaseDir"], strA.GetString());
                                             // Only the inner loop is left; later matching
-                                            // properties can overwrite p.
+                                            // properties can overwrite templatePath.
                                             break;
                                         }
                                     }
@@ -428,11 +428,11 @@ namespace audVisemeBuilderSAModule
                 }
 
                 string template = "";
-                if(File.Exists(p))
+                if(File.Exists(templatePath))
                 {
-                    template = File.ReadAllText(p);
+                    template = File.ReadAllText(templatePath);
 
-                    // Remove all spaes
+                    // Remove all spaces
                     template = template.Replace(" ", "");
 
                     // All whitespace is removed so the template text passes as one command-line
