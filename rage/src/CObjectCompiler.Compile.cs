@@ -78,8 +78,8 @@ namespace rage
 			foreach( long position in m_ObjectReferences )
 				WriteUInt32( output, (UInt32)position );
 
-			WriteUInt32( output, (UInt32)m_BankReferences.Count );
-			foreach( long position in m_BankReferences )
+			WriteUInt32( output, (UInt32)m_StringTableReferences.Count );
+			foreach( long position in m_StringTableReferences )
 				WriteUInt32( output, (UInt32)position );
 
 			return result;

@@ -81,7 +81,7 @@ namespace rage
 			m_ObjectLookup		= new ArrayList();
 			m_ObjectHashLookup	= new Hashtable();
 			m_ObjectReferences	= new ArrayList();
-			m_BankReferences	= new ArrayList();
+			m_StringTableReferences	= new ArrayList();
 			m_StringTable		= new ArrayList();
 
 			m_ObjectNameToCompile	= null;
@@ -97,18 +97,14 @@ namespace rage
 
 			xmlDoc = new XmlDocument();
 
-			Exception exception_object = null;
-
 			try 
 			{
 				xmlDoc.Load( strPath );
 			} 
 			catch( Exception e )
 			{
-				exception_object = e;
-
 				CErrorManager errMgr = CErrorManager.GetErrorManager();
-				errMgr.HandleException( exception_object );
+				errMgr.HandleException( e );
 
 				return false;
 			}
@@ -180,7 +176,7 @@ namespace rage
 
 		public void RecordStringTableReference( long offset )
 		{
-			m_BankReferences.Add( offset );
+			m_StringTableReferences.Add( offset );
 		}
 		
 
@@ -375,7 +371,7 @@ namespace rage
 		private Hashtable	m_ObjectHashLookup;
 		private ArrayList	m_StringTable;
 		private ArrayList	m_ObjectReferences;
-		private ArrayList	m_BankReferences;
+		private ArrayList	m_StringTableReferences;
 
 		private string		m_TypeDefinitions;
 		private string		m_ClassPrefix;

@@ -143,7 +143,7 @@ namespace rage
 			}
 
 			CFieldDef fieldDef = null;
-			UInt32 alignmentMask	= 0;
+			UInt32 fieldMask		= 0;
 			UInt32 field			= 0;
 			long savedPosition;
 			long current = output.BaseStream.Position;
@@ -152,7 +152,7 @@ namespace rage
 			// fields are known.
 			if( true == getIsCompressed() ) 
 			{
-				output.Write( alignmentMask );
+				output.Write( fieldMask );
 			}
 
 			for( int i = 0; i < m_fields.Count; ++i )
@@ -199,15 +199,14 @@ namespace rage
 						
 						if( false == hasFieldData )
 						{
-							CErrorManager errMgr3 = CErrorManager.GetErrorManager();
-							errMgr3.PopContext();
+							errMgr.PopContext();
 							return false;
 						}
 
 						// Bit n marks that the nth non-tristate, non-ignored field was written.
 						// With more than 32 such fields the shift count wraps, since C# masks it
 						// to 5 bits.
-						alignmentMask = alignmentMask | ( (UInt32)1 << (int)field );
+						fieldMask = fieldMask | ( (UInt32)1 << (int)field );
 					}
 
 					// The bit index moves on for skipped default fields as well, so a reader can
@@ -215,8 +214,7 @@ namespace rage
 					field++;
 				}
 
-				CErrorManager errMgr2 = CErrorManager.GetErrorManager();
-				errMgr2.PopContext();
+				errMgr.PopContext();
 			}
 
 			//  Fill in bitfield at the start of the object to indicate which fields are there.
@@ -227,8 +225,8 @@ namespace rage
 				// end so later data is appended after the object.
 				output.BaseStream.Seek( current, SeekOrigin.Begin );
 				if( true == cs.IsOutputBigEndian() )
-					alignmentMask = CUtility.SwapUInt32( alignmentMask );
-				output.Write( alignmentMask );
+					fieldMask = CUtility.SwapUInt32( fieldMask );
+				output.Write( fieldMask );
 				output.BaseStream.Seek( savedPosition, SeekOrigin.Begin ); // put position indicator back to a consistent place
 			}
 

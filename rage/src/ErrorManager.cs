@@ -184,37 +184,37 @@ namespace rage
         private System.String m_LargestObjectName;
 
         public event MessageHandler OnErrorMessage;
-        protected void raise_OnErrorMessage(string i1, string i2)
+        protected void raise_OnErrorMessage(string msg, string context)
         {
             // Raising a C# event with no subscribers would throw, so the null check makes an
             // unhandled message a no-op.
             if (OnErrorMessage != null)
             {
-                OnErrorMessage(i1, i2);
+                OnErrorMessage(msg, context);
             }
         }
         public event MessageHandler OnWarningMessage;
-        protected void raise_OnWarningMessage(string i1, string i2)
+        protected void raise_OnWarningMessage(string msg, string context)
         {
             if (OnWarningMessage != null)
             {
-                OnWarningMessage(i1, i2);
+                OnWarningMessage(msg, context);
             }
         }
         public event MessageHandler OnExceptionMessage;
-        protected void raise_OnExceptionMessage(string i1, string i2)
+        protected void raise_OnExceptionMessage(string msg, string context)
         {
             if (OnExceptionMessage != null)
             {
-                OnExceptionMessage(i1, i2);
+                OnExceptionMessage(msg, context);
             }
         }
         public event MessageHandler OnInformationMessage;
-        protected void raise_OnInformationMessage(string i1, string i2)
+        protected void raise_OnInformationMessage(string msg, string context)
         {
             if (OnInformationMessage != null)
             {
-                OnInformationMessage(i1, i2);
+                OnInformationMessage(msg, context);
             }
         }
 
