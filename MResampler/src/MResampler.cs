@@ -26,7 +26,7 @@ public partial class MResampler : WaveBuildBase, IDisposable
 
         // Source rate, size and sample count are recorded before Resample can change WaveFile.
         WaveProperties.SourceAsset.SampleRate = (int)WaveFile.Format.SampleRate;
-        WaveProperties.SourceAsset.Size = (int)WaveFile.Data.RawData.Length;
+        WaveProperties.SourceAsset.Size = WaveFile.Data.RawData.Length;
         WaveProperties.SourceAsset.NumberOfSamples = WaveFile.Data.NumSamples;
 
         // Set default for the number of built samples.
